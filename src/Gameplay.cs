@@ -107,7 +107,7 @@ public class Gameplay : MonoBehaviour {
 				m_CurrentMissionState = MissionState.FailedMission;
 				ExecuteNextScene();
 			} else switch(NewState) {
-			case App.ResourceState.Normal: {
+			case App.ResourceState.Good: {
 					GaugeController Gauge;
 					if(m_ResourceGauges.TryGetValue(Resource, out Gauge)) { Gauge.WarningLevel = 0.0F; }
 				}

@@ -51,8 +51,8 @@ public class RoomGridManager : MonoBehaviour
     private static void CreateDeltaPerconnectionDirection()
     {
         s_RowDeltaPerConnectionDirection    = new int[App.AllConnectionDirections.Cast<int>().Max() + 1];
-        s_RowDeltaPerConnectionDirection[(int)App.ConnectionDirection.Up] = -1;
-        s_RowDeltaPerConnectionDirection[(int)App.ConnectionDirection.Down] = 1;
+        s_RowDeltaPerConnectionDirection[(int)App.ConnectionDirection.Top] = 1;
+        s_RowDeltaPerConnectionDirection[(int)App.ConnectionDirection.Bottom] = -1;
 
         s_ColumnDeltaPerConnectionDirection = new int[s_RowDeltaPerConnectionDirection.Length];
         s_ColumnDeltaPerConnectionDirection[(int)App.ConnectionDirection.Left] = -1;
@@ -202,7 +202,7 @@ public class RoomGridManager : MonoBehaviour
         }
 
         // A room not in this grid yields (-1, -1); adding a delta may then land on a real cell
-        // such as (0, -1) plus Down, which gives (0, 0).
+        // such as (0, -1) plus Top, which gives (0, 0).
         Vector2Int GridPosition = GetRoomGridPosition(Room);
         GridPosition.x += GetColumnDelta(Direction);
         GridPosition.y += GetRowDelta(Direction);
