@@ -193,9 +193,10 @@ public sealed class GameScene
             float Sign = (Side == ConnectionDirection.Left) ? -1f : 1f;
             if (Connections.Contains(Side))
             {
-                GameObject Leaf = Make("Leaf", Door(Root, Side, new Vector3(3.6f * Sign, 0f, -1f)).transform, new Vector3(0.4f * Sign, 1.75f, 1f));
-                Leaf.AddComponent<DoorAnimator_A>().OpenedDeltaPosition = new Vector3(0f, 3.4f, 0f);
-                Box(Leaf, Vector3.zero, new Vector3(0.2f, 3.5f, 4f), false);
+                // The leaf rises above a character's head but stays under the room above.
+                GameObject Leaf = Make("Leaf", Door(Root, Side, new Vector3(3.6f * Sign, 0f, -1f)).transform, new Vector3(0.4f * Sign, 0.725f, 1f));
+                Leaf.AddComponent<DoorAnimator_A>().OpenedDeltaPosition = new Vector3(0f, 2.05f, 0f);
+                Box(Leaf, Vector3.zero, new Vector3(0.2f, 1.45f, 4f), false);
             }
             else
             {
