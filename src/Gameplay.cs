@@ -56,10 +56,10 @@ public class Gameplay : MonoBehaviour {
 					foreach(GaugeController Gauge in m_ResourceGauges.Values) { UnityEngine.Object.Destroy(Gauge.gameObject); }
 		}
 
-		// The gauge width is the width of one rect built from every Graphic in the prefab, taking
-		// the smaller value of each corner coordinate. For example, child rects (0,0)-(10,5) and
-		// (-2,0)-(8,5) combine to (-2,0)-(8,5), so the width is 10.
-		float InitialSpace = GaugePrefab.GetComponentsInChildren<Graphic>().Select(Element => Element.rectTransform.rect).Aggregate((R1, R2) => Rect.MinMaxRect(Mathf.Min(R1.min.x, R2.min.x), Mathf.Min(R1.min.y, R2.min.y), Mathf.Min(R1.max.x, R2.max.x), Mathf.Min(R1.max.y, R2.max.y))).width;
+		// The gauge width is the width of one rect that encloses every Graphic in the prefab. For
+		// example, child rects (0,0)-(10,5) and (-2,0)-(8,5) combine to (-2,0)-(10,5), so the width
+		// is 12.
+		float InitialSpace = GaugePrefab.GetComponentsInChildren<Graphic>().Select(Element => Element.rectTransform.rect).Aggregate((R1, R2) => Rect.MinMaxRect(Mathf.Min(R1.min.x, R2.min.x), Mathf.Min(R1.min.y, R2.min.y), Mathf.Max(R1.max.x, R2.max.x), Mathf.Max(R1.max.y, R2.max.y))).width;
 
 		m_ResourceGauges = new Dictionary<App.Resource, GaugeController>();
 

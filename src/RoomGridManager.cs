@@ -253,9 +253,8 @@ public class RoomGridManager : MonoBehaviour
             return false;
         }
 
-        // The row count is drawn from ColumnCountRange and the column count from RowCountRange.
-        m_RowCount              = SizeData.ColumnCountRange.GetRandomValue();
-        m_ColumnCount           = SizeData.RowCountRange.GetRandomValue();
+        m_RowCount              = SizeData.RowCountRange.GetRandomValue();
+        m_ColumnCount           = SizeData.ColumnCountRange.GetRandomValue();
         m_Grid                  = new RoomController[m_RowCount, m_ColumnCount];
         m_RoomRowIndexes.Clear();
         m_RoomColumnIndexes.Clear();

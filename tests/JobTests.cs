@@ -38,6 +38,52 @@ public class JobTests
     }
 
     [Fact]
+    public void GridAndGaugesFollowTheirData()
+    {
+        using (Pilot Pilot = new Pilot(1))
+        {
+            Pilot.Do("wait 3");
+            RoomGridManager Grid = Pilot.Grid;
+            int Rows = Enumerable.Range(0, 10).Count(Row => Grid.GetRoomGridPosition(Grid.RootNode.position + Vector3.up * (Row * Grid.RoomHeight)).y == Row);
+            int Columns = Enumerable.Range(0, 10).Count(Column => Grid.GetRoomGridPosition(Grid.RootNode.position + Vector3.right * (Column * Grid.RoomWidth)).x == Column);
+            Assert.True(Grid.SizeData.RowCountRange.Contains(Rows) && !Grid.SizeData.ColumnCountRange.Contains(Rows));
+            Assert.True(Grid.SizeData.ColumnCountRange.Contains(Columns));
+
+            Rect[] Rects = Pilot.Gameplay.GaugePrefab.GetComponentsInChildren<UnityEngine.UI.Graphic>().Select(Graphic => Graphic.rectTransform.rect).ToArray();
+            float Width = Rects.Max(Rect => Rect.max.x) - Rects.Min(Rect => Rect.min.x);
+            float[] Positions = Pilot.Gameplay.ResourceGaugePanel.GetComponentsInChildren<GaugeController>().Select(Gauge => Gauge.transform.localPosition.x).ToArray();
+            Assert.All(Positions.Skip(1).Zip(Positions, (Right, Left) => Right - Left), Space => Assert.Equal(Width + Pilot.Gameplay.GaugeSpacing, Space, 3));
+        }
+    }
+
+    [Fact]
+    public void GridRules()
+    {
+        using (Pilot Pilot = Pilot.Find(Candidate => Candidate.Grid.Rooms.Any(Room => Candidate.Grid.GetNeighborRoom(Room, Direction.Top) != null)))
+        {
+            RoomGridManager Grid = Pilot.Grid;
+            RoomController[] Rooms = Grid.Rooms.ToArray();
+            Assert.Equal(App.RoomMetaType.Entrance, Rooms[0].Data.MetaType);
+            Assert.Equal(App.RoomMetaType.Artifact, Rooms.Last().Data.MetaType);
+            Assert.Single(Rooms, Room => Room.Data.MetaType == App.RoomMetaType.Entrance);
+            Assert.Single(Rooms, Room => Room.Data.MetaType == App.RoomMetaType.Artifact);
+            foreach (RoomController Room in Rooms.Skip(1))
+            {
+                Assert.Equal(Grid.GetRoomGridPosition(Room), Grid.GetRoomGridPosition(Room.transform.position));
+                Assert.Same(Room, Grid.GetRoom(Grid.GetRoomGridPosition(Room)));
+                Assert.NotEmpty(Pilot.Way(Room));
+            }
+
+            RoomController Lower = Rooms.First(Room => Grid.GetNeighborRoom(Room, Direction.Top) != null);
+            RoomController Upper = Grid.GetNeighborRoom(Lower, Direction.Top);
+            Vector2Int Position = Grid.GetRoomGridPosition(Lower);
+            Assert.Equal(new Vector2Int(Position.x, Position.y + 1), Grid.GetRoomGridPosition(Upper));
+            Assert.Equal(Lower.transform.position.y + Grid.RoomHeight, Upper.transform.position.y);
+            Assert.Same(Lower, Grid.GetNeighborRoom(Upper, Direction.Bottom));
+        }
+    }
+
+    [Fact]
     public void KeepTheStationAlive()
     {
         using (Pilot Pilot = Pilot.Find(Candidate => Candidate.Grid.Rooms.Any(Room => Room.Machine.Data.ShortName == "O2 GEN")))
@@ -116,7 +162,7 @@ public class JobTests
             Pilot.Do("action");
             Assert.True(Neighbour.IsDiscovered && !Neighbour.IsActivated);
             Pilot.Do("wait 2.5");
-            Assert.Equal("It's done !", Pilot.Panel);
+            Assert.EndsWith("[panel] I am trying to open this door...\n[panel] It's done !\n", Pilot.Text.Replace("\r", ""));
             Assert.True(Pilot.Door(Pilot.Entrance, Good).IsOpened && Pilot.Door(Neighbour, Bad).IsOpened);
             Assert.True(Neighbour.IsActivated);
             Assert.False(Neighbour.MasksForDiscoveringAnimation[0].gameObject.activeSelf);
