@@ -59,9 +59,11 @@ public class JobTests
     [Fact]
     public void GridRules()
     {
-        using (Pilot Pilot = Pilot.Find(Candidate => Candidate.Grid.Rooms.Any(Room => Candidate.Grid.GetNeighborRoom(Room, Direction.Top) != null)))
+        using (Pilot Pilot = Pilot.Find(Candidate => Candidate.Text.Contains("has failed") && Candidate.Grid.Rooms.Any(Room => Candidate.Grid.GetNeighborRoom(Room, Direction.Top) != null)))
         {
+            Assert.Contains("[log] Room grid creation has failed\n[log] Room grid creation is starting...", Pilot.Text.Replace("\r", ""));
             RoomGridManager Grid = Pilot.Grid;
+            Assert.True(Grid.IsReady);
             RoomController[] Rooms = Grid.Rooms.ToArray();
             Assert.Equal(App.RoomMetaType.Entrance, Rooms[0].Data.MetaType);
             Assert.Equal(App.RoomMetaType.Artifact, Rooms.Last().Data.MetaType);
@@ -218,11 +220,25 @@ public class JobTests
             Pilot.Do("action");
             Pilot.Do("wait 3.2");
             Assert.Equal(Gameplay.MissionState.ExitingStation, Pilot.Gameplay.CurrentMissionState);
+            Pilot.WalkTo(Artifact.transform.position.x + 1.5f);
+            Pilot.WalkTo(Artifact.transform.position.x);
+            Assert.Equal("ARTIFACT is already activated, it's impossible to undo it !", Pilot.Panel);
 
             Pilot.GoTo(Pilot.Entrance);
             Pilot.Do("action");
             Pilot.Do("wait 3.2");
             Assert.Contains("== Scene: Success ==", Pilot.Text);
+        }
+    }
+
+    [Fact]
+    public void MachineNeedingEnergyRefusesAtZero()
+    {
+        using (Pilot Pilot = Pilot.Find(Candidate => Candidate.Opens(Candidate.Entrance, Direction.Right) && Candidate.Grid.GetNeighborRoom(Candidate.Entrance, Direction.Right).Machine.Data.NeedEnergyToBeActive))
+        {
+            Pilot.Gameplay.SurvivalSystem.UpdateResource(Resource.Energy, -1000f);
+            Pilot.GoTo(Pilot.Grid.GetNeighborRoom(Pilot.Entrance, Direction.Right));
+            Assert.Equal("Sorry, not enough energy to use this machine !", Pilot.Panel);
         }
     }
 
