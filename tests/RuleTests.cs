@@ -129,23 +129,14 @@ public class ResourceDataRuleTests
     }
 
     [Fact]
-    public void WarningRisesFromBestZoneBelowDeadZone()
+    public void WarningRisesFromBestZoneTowardDeadZoneOnEitherSide()
     {
-        ResourceData Data = Make(20, 40, 80, 100);
-        Assert.Equal(0f, Data.GetWarningLevel(30));
-        Assert.Equal(1f, Data.GetWarningLevel(80));
-        Assert.Equal(0.25f, Data.GetWarningLevel(50), 4);
-        Assert.Equal(0f, Data.GetWarningLevel(10));
-    }
-
-    [Fact]
-    public void WarningRisesFromBestZoneAboveDeadZone()
-    {
-        ResourceData Data = Make(60, 80, 0, 20);
-        Assert.Equal(0f, Data.GetWarningLevel(70));
-        Assert.Equal(1f, Data.GetWarningLevel(10));
-        Assert.Equal(0.75f, Data.GetWarningLevel(30), 4);
-        Assert.Equal(0f, Data.GetWarningLevel(90));
+        ResourceData Below = Make(20, 40, 80, 100);
+        ResourceData Above = Make(60, 80, 0, 20);
+        Assert.Equal(new[] { 0f, 1f, 0f }, new[] { Below.GetWarningLevel(30), Below.GetWarningLevel(80), Below.GetWarningLevel(10) });
+        Assert.Equal(0.25f, Below.GetWarningLevel(50), 4);
+        Assert.Equal(new[] { 0f, 1f, 0f }, new[] { Above.GetWarningLevel(70), Above.GetWarningLevel(10), Above.GetWarningLevel(90) });
+        Assert.Equal(0.75f, Above.GetWarningLevel(30), 4);
     }
 
     [Fact]
