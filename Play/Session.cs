@@ -21,6 +21,14 @@ public sealed class Session : IDisposable
     /// </summary>
     public GameScene Game { get; private set; }
 
+    /// <summary>
+    /// The message the action panel shows, or null when it is hidden or on a result scene.
+    /// </summary>
+    public string Panel
+    {
+        get { return (Game != null && Game.Gameplay.ActionPanel.BackgroundImage.transform.parent.gameObject.activeSelf) ? Game.Gameplay.ActionPanel.MessageText.text : null; }
+    }
+
     public Session(TextWriter Output, int? Seed)
     {
         m_Output = Output;
@@ -97,7 +105,7 @@ public sealed class Session : IDisposable
         for (int Frame = 0, Count = Math.Max(1, (int)Math.Round(Seconds / FrameTime)); Frame < Count && !Host.QuitRequested; Frame++)
         {
             Host.Step(FrameTime);
-            string Shown = (Game != null && Game.Gameplay.ActionPanel.BackgroundImage.transform.parent.gameObject.activeSelf) ? Game.Gameplay.ActionPanel.MessageText.text : null;
+            string Shown = Panel;
             if (Shown != m_ShownMessage && Shown != null)
             {
                 Print("[panel] " + Shown);

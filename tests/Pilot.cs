@@ -42,7 +42,7 @@ public sealed class Pilot : IDisposable
     public RoomController Entrance { get { return Grid.GetRoom(0); } }
     public AnyCharacterController Player { get { return UnityEngine.Object.FindObjectsOfType<SensorEmitter>().Single().GetComponent<AnyCharacterController>(); } }
     public RoomController Room { get { return Grid.GetRoom(Player.transform.position); } }
-    public string Panel { get { return Gameplay.ActionPanel.BackgroundImage.transform.parent.gameObject.activeSelf ? Gameplay.ActionPanel.MessageText.text : null; } }
+    public string Panel { get { return Session.Panel; } }
     public string Text { get { return Output.ToString(); } }
 
     public void Do(string Command)
