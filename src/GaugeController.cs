@@ -153,6 +153,9 @@ public class GaugeController : MonoBehaviour
         {
             LabelText.text = ResourceData.ShortName;
         }
+        // NaN differs from any value, so the setter always applies the initial value, even 0 or
+        // the value the gauge already had.
+        m_Value = float.NaN;
         this.Value = Value;
         foreach (RawImage WarningIcon in WarningIcons)
         {

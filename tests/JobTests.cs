@@ -15,11 +15,14 @@ public class JobTests
     {
         using (Pilot Pilot = new Pilot(1))
         {
-            Pilot.Do("wait 0.02");
             SurvivalSystemController Survival = Pilot.Gameplay.SurvivalSystem;
+            Survival.Data.Resources[2].InitialValue = new FloatRange(0f, 0f);
+            Survival.ResetResources();
+            Pilot.Do("wait 0.02");
             GaugeController[] Gauges = Pilot.Gameplay.ResourceGaugePanel.GetComponentsInChildren<GaugeController>().Concat(Pilot.Gameplay.ExplorerTeamPanel.GetComponentsInChildren<GaugeController>()).ToArray();
             Assert.Equal(new[] { "O2", "CO2", "TOX", "PRES", "TEMP", "NRG", "HP", "MOR", "TEAM" }, Gauges.Select(Gauge => Gauge.LabelTexts[0].text));
             Assert.Equal(Survival[Resource.Oxygen].ToString("0"), Gauges[0].ValueTexts[0].text);
+            Assert.Equal(("0", 0f), (Gauges[2].ValueTexts[0].text, Gauges[2].LevelScaleNode.localScale.y));
             Assert.Contains(string.Format("O2 : {0:0} | CO2 : {1:0}", Survival[Resource.Oxygen], Survival[Resource.CarbonDioxide]), Pilot.Gameplay.StatusBarText.text);
             Assert.Contains("[panel] Searching for a submarine station to explore...", Pilot.Text);
 
