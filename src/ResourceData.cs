@@ -106,10 +106,10 @@ public class ResourceData : ScriptableObject
         // Make sure the value is an integer if necessary.
         if (MustBeInteger)
         {
-            // The value is floored before clamping, so a fractional value always rounds down. For
-            // example, 3.9 becomes 3.
-            Value = Mathf.Floor(Value);
+            // The value is clamped before flooring, so a fractional value always rounds down. For
+            // example, 3.9 becomes 3; a floor below a fractional minimum is raised by one.
             Value = Bounds.Clamp(Value);
+            Value = Mathf.Floor(Value);
             if (Value < Bounds.Minimum)
             {
                 ++Value;
