@@ -156,6 +156,12 @@ public static class Tools
         /// </summary>
         public void             StopAll()
         {
+            // Nothing is left to stop once the manager is disposed.
+            if (m_Coroutines == null)
+            {
+                return;
+            }
+
             foreach (Coroutine Coroutine in m_Coroutines.Keys)
             {
                 Coroutine.Stop();
@@ -174,8 +180,11 @@ public static class Tools
                 Context.Method();
 
                 // Removed only after the task runs, so RunningCount includes tasks that are still
-                // waiting.
-                m_Coroutines.Remove(Coroutine);
+                // waiting. A task may have disposed the manager.
+                if (m_Coroutines != null)
+                {
+                    m_Coroutines.Remove(Coroutine);
+                }
             }
         }
 
