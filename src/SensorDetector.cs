@@ -18,10 +18,10 @@ public class SensorDetector : MonoBehaviour
     event EventMethod   OnAnyExit;
 
     public 
-    new event EventMethod   OnEnter;
+    event EventMethod   OnEnter;
 
     public 
-    new event EventMethod   OnExit;
+    event EventMethod   OnExit;
 
     private List<SensorEmitter>     m_DetectedEmitters = null;
 

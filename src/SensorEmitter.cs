@@ -12,10 +12,10 @@ public class SensorEmitter : MonoBehaviour
     event SensorDetector.EventMethod   OnAnyExit;
 
     public 
-    new event SensorDetector.EventMethod   OnEnter;
+    event SensorDetector.EventMethod   OnEnter;
 
     public 
-    new event SensorDetector.EventMethod   OnExit;
+    event SensorDetector.EventMethod   OnExit;
 
     List<SensorDetector>    m_ActivatedDetectors    = null;
 

@@ -9,12 +9,12 @@ public class SurvivalSystemController : MonoBehaviour
     public delegate void OnResourceValueChangedMethod(App.Resource Resource, float PreviousValue, float NewValue);
 
     public 
-    new event OnResourceValueChangedMethod   OnResourceValueChanged = null;
+    event OnResourceValueChangedMethod   OnResourceValueChanged = null;
 
     public delegate void OnResourceStateChangedMethod(App.Resource Resource, App.ResourceState PreviousState, App.ResourceState NewState);
 
     public 
-    new event OnResourceStateChangedMethod   OnResourceStateChanged = null;
+    event OnResourceStateChangedMethod   OnResourceStateChanged = null;
 
     public SurvivalSystemData   Data = null;
 
