@@ -594,25 +594,23 @@ public class Gameplay : MonoBehaviour {
 	private void Update() {
 		if(m_PlayerCharacter != null) {
 
-			float Axis0 = Input.GetAxis("Mouse ScrollWheel");
+			float ZoomAxis = Input.GetAxis("Mouse ScrollWheel");
 
-			if(Axis0 != 0.0F) {
+			if(ZoomAxis != 0.0F) {
 				// The scroll wheel takes priority over the Vertical axis for zoom, and only the
 				// scroll value is scaled by ScrollWheelSensitivity.
-				PlayerCamera.Zoom -= Axis0 * Time.deltaTime * ScrollWheelSensitivity;
+				PlayerCamera.Zoom -= ZoomAxis * Time.deltaTime * ScrollWheelSensitivity;
 
 			} else {
-				Axis0 = Input.GetAxis("Vertical");
-				PlayerCamera.Zoom -= Axis0 * Time.deltaTime;
+				ZoomAxis = Input.GetAxis("Vertical");
+				PlayerCamera.Zoom -= ZoomAxis * Time.deltaTime;
 			}
 
 
 			// Movement input is ignored while busy, because the setter already forced the throttle
 			// to zero.
 			if(!PlayerCharacterIsCurrentlyBusy) {
-				float Axis1 = Input.GetAxis("Horizontal");
-
-				m_PlayerCharacter.MotionThrottle = Axis1;
+				m_PlayerCharacter.MotionThrottle = Input.GetAxis("Horizontal");
 			}
 
 
