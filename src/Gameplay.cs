@@ -812,9 +812,9 @@ public class Gameplay : MonoBehaviour {
 
 					// m_ArianeString is the ordered trail of rooms the player has walked through,
 					// starting from the first room entered.
-					int IndexOf = m_ArianeString.IndexOf(CurrentRoom);
+					int TrailIndex = m_ArianeString.IndexOf(CurrentRoom);
 
-					if(IndexOf == -1) {
+					if(TrailIndex == -1) {
 
 						m_ArianeString.Add(CurrentRoom);
 
@@ -824,10 +824,10 @@ public class Gameplay : MonoBehaviour {
 						// another explorer already holds the next room.
 						if(m_ArianeString.Count > (m_ExplorerCharacters.Count + 2) && GenerateNewExplorerCharacter()) {
 							for(int Index = 0 ; Index < m_ExplorerCharacters.Count ; ++Index) {
-								IndexOf = m_ArianeString.IndexOf(m_ExplorerRooms[Index]);
+								TrailIndex = m_ArianeString.IndexOf(m_ExplorerRooms[Index]);
 
-								if(IndexOf >= 0 && IndexOf + 1 < m_ArianeString.Count && !m_ExplorerRooms.Contains(m_ArianeString[IndexOf + 1])) {
-									float DeltaY = m_ArianeString[IndexOf + 1].transform.position.y - m_ArianeString[IndexOf].transform.position.y;
+								if(TrailIndex >= 0 && TrailIndex + 1 < m_ArianeString.Count && !m_ExplorerRooms.Contains(m_ArianeString[TrailIndex + 1])) {
+									float DeltaY = m_ArianeString[TrailIndex + 1].transform.position.y - m_ArianeString[TrailIndex].transform.position.y;
 									// A height change under 1 unit counts as the same floor, so
 									// the explorer walks straight. Otherwise it takes the source
 									// room's Top or Bottom ladder path. If that door is missing,
@@ -836,19 +836,19 @@ public class Gameplay : MonoBehaviour {
 										// The path ends on a random ExplorerTargets point in the
 										// next room. That room must have at least one target, or
 										// Random.Range(0, 0) returns 0 and the index fails.
-										m_ExplorerCharacters[Index].FollowPath(new Vector3[] { m_ArianeString[IndexOf].transform.position + Vector3.forward * ZaxisForPlayerCharacter, m_ArianeString[IndexOf + 1].transform.position + Vector3.forward * ZaxisForPlayerCharacter, m_ArianeString[IndexOf + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[IndexOf + 1].ExplorerTargets.Length)].position }, null);
-										m_ExplorerRooms[Index] = m_ArianeString[IndexOf + 1];
+										m_ExplorerCharacters[Index].FollowPath(new Vector3[] { m_ArianeString[TrailIndex].transform.position + Vector3.forward * ZaxisForPlayerCharacter, m_ArianeString[TrailIndex + 1].transform.position + Vector3.forward * ZaxisForPlayerCharacter, m_ArianeString[TrailIndex + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[TrailIndex + 1].ExplorerTargets.Length)].position }, null);
+										m_ExplorerRooms[Index] = m_ArianeString[TrailIndex + 1];
 									} else if(DeltaY > 0.0F) {
-										DoorController Door = m_ArianeString[IndexOf].GetComponentsInChildren<DoorController>().FirstOrDefault(Door1 => (Door1.Direction == App.ConnectionDirection.Top));
+										DoorController Door = m_ArianeString[TrailIndex].GetComponentsInChildren<DoorController>().FirstOrDefault(AnyDoor => (AnyDoor.Direction == App.ConnectionDirection.Top));
 										if(Door != null) {
-											m_ExplorerCharacters[Index].FollowPath(Door.PathUpward.Select(Node => Node.position).Concat(new Vector3[] { m_ArianeString[IndexOf + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[IndexOf + 1].ExplorerTargets.Length)].position }), null);
-											m_ExplorerRooms[Index] = m_ArianeString[IndexOf + 1];
+											m_ExplorerCharacters[Index].FollowPath(Door.PathUpward.Select(Node => Node.position).Concat(new Vector3[] { m_ArianeString[TrailIndex + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[TrailIndex + 1].ExplorerTargets.Length)].position }), null);
+											m_ExplorerRooms[Index] = m_ArianeString[TrailIndex + 1];
 										}
 									} else {
-										DoorController Door = m_ArianeString[IndexOf].GetComponentsInChildren<DoorController>().FirstOrDefault(Door1 => (Door1.Direction == App.ConnectionDirection.Bottom));
+										DoorController Door = m_ArianeString[TrailIndex].GetComponentsInChildren<DoorController>().FirstOrDefault(AnyDoor => (AnyDoor.Direction == App.ConnectionDirection.Bottom));
 										if(Door != null) {
-											m_ExplorerCharacters[Index].FollowPath(Door.PathDownward.Select(Node => Node.position).Concat(new Vector3[] { m_ArianeString[IndexOf + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[IndexOf + 1].ExplorerTargets.Length)].position }), null);
-											m_ExplorerRooms[Index] = m_ArianeString[IndexOf + 1];
+											m_ExplorerCharacters[Index].FollowPath(Door.PathDownward.Select(Node => Node.position).Concat(new Vector3[] { m_ArianeString[TrailIndex + 1].ExplorerTargets[UnityEngine.Random.Range(0, m_ArianeString[TrailIndex + 1].ExplorerTargets.Length)].position }), null);
+											m_ExplorerRooms[Index] = m_ArianeString[TrailIndex + 1];
 										}
 									}
 								}
@@ -858,7 +858,7 @@ public class Gameplay : MonoBehaviour {
 						// Entering a room already on the trail truncates everything after it, so
 						// backtracking shortens the trail. Going back to B in [A,B,C,D] leaves
 						// [A,B].
-						m_ArianeString.RemoveRange(IndexOf + 1, m_ArianeString.Count - IndexOf - 1);
+						m_ArianeString.RemoveRange(TrailIndex + 1, m_ArianeString.Count - TrailIndex - 1);
 					}
 				}
 			}
